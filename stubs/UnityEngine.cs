@@ -89,6 +89,8 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
+
         public static GameObject Find(string name)
         {
             var path = name.Split('/');
@@ -184,6 +186,9 @@ namespace UnityEngine
         internal static readonly List<Object> pendingDestroys = new List<Object>();
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static int frame;
+
+        /// <summary>Every live object, in creation order.</summary>
+        public static IReadOnlyList<GameObject> Objects => objects;
 
         public static void Step(float deltaTime)
         {

@@ -44,6 +44,12 @@ public class KLightsEvent : MonoBehaviour
 
     private void OnEnable()
     {
+        foreach (var nestObj in FindObjectsByType<EnemyAINestSpawnObject>(FindObjectsSortMode.None))
+        {
+            if (nestObj.enemyType != null && nestObj.enemyType.enemyName == "RadMech") radMechEnemyType = nestObj.enemyType;
+        }
+        awakeOldbirdsifEnabled();
+
         if (!triggerOnEnable) return;
 
         switch (LightEvent)
