@@ -268,8 +268,16 @@ namespace UnityEngine
 
         internal static void Resume(Coroutine coroutine)
         {
-            if (coroutine.owner.destroyed || !coroutine.owner.gameObject.activeSelf || !coroutine.routine.MoveNext())
+            try
             {
+                if (coroutine.owner.destroyed || !coroutine.owner.gameObject.activeSelf || !coroutine.routine.MoveNext())
+                {
+                    return;
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.Log($"{e.GetType().Name} in a coroutine of {coroutine.owner.GetType().Name}: {e.Message}");
                 return;
             }
             coroutine.resumeFrame = frame + 1;
