@@ -8,7 +8,7 @@ public class EventCounterTests : HostTest
     private readonly Counter progress = new Counter();
     private readonly Counter reached = new Counter();
 
-    private KEventCounter Counter(System.Action<KEventCounter> setup = null) => Make<KEventCounter>(c =>
+    private KEventCounter EventCounter(System.Action<KEventCounter> setup = null) => Make<KEventCounter>(c =>
     {
         c.numberOfCalls = 3;
         c.onCountProgress = Counted(progress);
@@ -28,7 +28,7 @@ public class EventCounterTests : HostTest
     public void CountsUpToTheRequiredCallsThenFiresOnce()
     {
         StartHost();
-        var counter = Counter();
+        var counter = EventCounter();
 
         Count(counter, 5);
 
@@ -39,17 +39,17 @@ public class EventCounterTests : HostTest
     public void ResetStartsANewRoundAndWithoutItEveryLaterCallFires()
     {
         StartHost();
-        Count(Counter(c => { c.onlyInvokeOnce = false; c.ResetOnCountReached = true; }), 6);
+        Count(EventCounter(c => { c.onlyInvokeOnce = false; c.ResetOnCountReached = true; }), 6);
         Assert.Equal((4, 2), (progress.Calls, reached.Calls));
 
-        Count(Counter(c => c.onlyInvokeOnce = false), 4);
+        Count(EventCounter(c => c.onlyInvokeOnce = false), 4);
         Assert.Equal((6, 4), (progress.Calls, reached.Calls));
     }
 
     [Fact]
     public void WithNoListeningNetworkTheCountStaysAtZero()
     {
-        Count(Counter(c => c.numberOfCalls = 1), 2);
+        Count(EventCounter(c => c.numberOfCalls = 1), 2);
 
         Assert.Equal((2, 0), (progress.Calls, reached.Calls));
     }
