@@ -57,7 +57,7 @@ public class HealingAreaTests : HostTest
 {
     private const float Tick = 0.25f;
 
-    private static PlayerControllerB Player(int health = 50, float x = 0f) => LocalPlayer(new Vector3(x, 0f, 0f), Vector3.forward, health);
+    private static PlayerControllerB Player(int health = 50) => LocalPlayer(default, Vector3.forward, health);
 
     private static KHealingArea Area(float healRate, System.Action<KHealingArea> setup = null)
     {

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using BrireVio.Scripts;
 using JLL.Components;
 using LethalLevelLoader;
@@ -52,7 +53,7 @@ public class LightsEventTests : HostTest
         lights.TriggerPowerBackOn();
         Assert.False(round.powerOffPermanently);
         Assert.Equal(new[] { "Lights flicker", "Lights flicker", "Power switched off", "Power switched on" },
-            Output.ToString().Split('\n').Where(l => l.StartsWith("[0") || l.StartsWith("[1") || l.StartsWith("[2") || l.StartsWith("[3")).Select(l => l.Substring(7).Trim()));
+            Output.ToString().Split('\n').Where(l => Regex.IsMatch(l, @"^\[\d")).Select(l => l.Substring(l.IndexOf(']') + 1).Trim()));
     }
 
     [Fact]
