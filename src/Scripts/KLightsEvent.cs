@@ -267,30 +267,30 @@ public class KLightsEvent : MonoBehaviour
                 {
                     RoundManager.Instance.SpawnEnemyGameObject(RoundManager.Instance.outsideAINodes[0].transform.position, 0f, -1, radMechEnemyType);
                 }
+            }
+        }
 
-                if (triggerJLLAppyEvent)
+        if (triggerJLLAppyEvent)
+        {
+            try
+            {
+                if (JLevelEventTriggers.EventTriggers != null && JLevelEventTriggers.EventTriggers.Count > 0)
                 {
-                    try
+                    for (int i = 0; i < JLevelEventTriggers.EventTriggers.Count; i++)
                     {
-                        if (JLevelEventTriggers.EventTriggers != null && JLevelEventTriggers.EventTriggers.Count > 0)
-                        {
-                            for (int i = 0; i < JLevelEventTriggers.EventTriggers.Count; i++)
-                            {
-                                JLevelEventTriggers.EventTriggers[i]?.InvokeApparatus();
-                            }
-                            KLogger.Debug("Invoked JLLAppyEvent after AppyEvent.");
-                            KLogger.Bravenix("Naming everything the same thing is a bad idea, but I did it anyway. JLLAppyEvent and AppyEvent are not the same thing, but they have the same name. This is a warning to future me.");
-                        }
-                        else
-                        {
-                            KLogger.Warning("JLevelEventTriggers.EventTriggers is null or empty; nothing to invoke.");
-                        }
+                        JLevelEventTriggers.EventTriggers[i]?.InvokeApparatus();
                     }
-                    catch (System.Exception ex)
-                    {
-                        KLogger.Error($"Exception while invoking JLL EventTriggers: {ex}");
-                    }
+                    KLogger.Debug("Invoked JLLAppyEvent after AppyEvent.");
+                    KLogger.Bravenix("Naming everything the same thing is a bad idea, but I did it anyway. JLLAppyEvent and AppyEvent are not the same thing, but they have the same name. This is a warning to future me.");
                 }
+                else
+                {
+                    KLogger.Warning("JLevelEventTriggers.EventTriggers is null or empty; nothing to invoke.");
+                }
+            }
+            catch (System.Exception ex)
+            {
+                KLogger.Error($"Exception while invoking JLL EventTriggers: {ex}");
             }
         }
     }

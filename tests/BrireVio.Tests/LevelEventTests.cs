@@ -83,7 +83,7 @@ public class LightsEventTests : HostTest
         Assert.True(round.powerOffPermanently);
         Assert.Contains("HUD: radiation warning", Output.ToString());
         Assert.Equal(2, OldBirds);
-        Assert.True(apparatus.Calls > 0);
+        Assert.Equal(1, apparatus.Calls);
     }
 
     [Fact]
