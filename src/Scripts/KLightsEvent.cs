@@ -102,8 +102,6 @@ public class KLightsEvent : MonoBehaviour
 
         StartCoroutine(PermanentPowerOffRoutine());
         KLogger.Debug("Triggered Permanent Power Off.");
-
-        if (triggerAfterLightEvents) afterLightEvents?.Invoke();
     }
 
     public void TriggerAppyEvent()
@@ -122,8 +120,6 @@ public class KLightsEvent : MonoBehaviour
 
         StartCoroutine(TriggerAppyEventRoutine());
         KLogger.Debug("Triggered Appy Event.");
-
-        if (triggerAfterLightEvents) afterLightEvents?.Invoke();
     }
 
     public void TriggerPowerBackOn()
@@ -237,6 +233,8 @@ public class KLightsEvent : MonoBehaviour
                 KLogger.Error($"Exception while invoking JLL EventTriggers: {ex}");
             }
         }
+
+        if (triggerAfterLightEvents) afterLightEvents?.Invoke();
     }
 
     private IEnumerator TriggerAppyEventRoutine()
@@ -293,5 +291,7 @@ public class KLightsEvent : MonoBehaviour
                 KLogger.Error($"Exception while invoking JLL EventTriggers: {ex}");
             }
         }
+
+        if (triggerAfterLightEvents) afterLightEvents?.Invoke();
     }
 }
