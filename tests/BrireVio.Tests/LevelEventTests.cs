@@ -43,6 +43,7 @@ public class LightsEventTests : HostTest
         lights.TriggerPermanentPowerOffEvent();
         Run(2f);
         Assert.False(round.powerOffPermanently);
+        Assert.Equal(1, after.Calls);
         Run(1f);
         Assert.True(round.powerOffPermanently);
         Assert.Equal(2, after.Calls);
