@@ -84,6 +84,8 @@ internal class KRunOnUpdate : MonoBehaviour
             return;
         }
 
+        if (runForDuration) return;
+
         if (updateFrequency == -1f)
         {
             onUpdate?.Invoke();

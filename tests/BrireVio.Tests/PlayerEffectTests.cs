@@ -153,6 +153,20 @@ public class RunOnUpdateTests : HostTest
         Assert.Equal(1 + 2, runs.Calls);
         Assert.Contains("The script is disabled or there's no action to execute, skipping.", Output.ToString());
     }
+
+    [Fact]
+    public void ARunForADurationStopsWhenItEnds()
+    {
+        var runner = Runner(-1f);
+        runner.runForDuration = true;
+        runner.durationSeconds = 0.5f;
+        Run(0.5f, Frame);
+        Assert.Equal(0, runs.Calls);
+
+        runner.UpdateOnEnable();
+        Run(1f, Frame);
+        Assert.Equal(1 + 2, runs.Calls);
+    }
 }
 
 public class StunExplosionTests : HostTest
