@@ -130,15 +130,15 @@ internal class KWeatherExtras : MonoBehaviour
 
             // FLOODED-LIKE WEATHER
             if (
+                EnableCustomFlooded && objectToMoveFlooded == null
+            )
+            {
+                KLogger.Error("KWeatherExtras: Custom Flooded is enabled but the GameObject to move is missing! Please assign a GameObject.");
+            }
+            else if (
                 EnableCustomFlooded
             )
             {
-                if (objectToMoveFlooded == null)
-                {
-                    KLogger.Error("KWeatherExtras: Custom Flooded is enabled but the GameObject to move is missing! Please assign a GameObject.");
-                    return;
-                }
-
                 int weatherVariable1 = GetWeatherVariable(weatherVariablesValuesCustomFlooded);
                 int weatherVariable2 = GetWeatherVariable2(weatherVariablesValuesCustomFlooded);
 
@@ -147,7 +147,7 @@ internal class KWeatherExtras : MonoBehaviour
 
                 if (TimeOfDay.Instance != null)
                 {
-                    transform.position = new Vector3(0f, weatherVariable1, 0f);
+                    objectToMoveFlooded.transform.position = new Vector3(0f, weatherVariable1, 0f);
                     TimeOfDay.Instance.onTimeSync.AddListener(OnGlobalTimeSync);
                 }
 
@@ -411,7 +411,7 @@ internal class KWeatherExtras : MonoBehaviour
         }
 
         // -- Revert object back after moving --
-        this.transform.position = new Vector3(0f, -50f, 0f); // Move back underground
+        if (EnableCustomFlooded && objectToMoveFlooded != null) objectToMoveFlooded.transform.position = new Vector3(0f, -50f, 0f); // Move back underground
     }
 
     void OnGlobalTimeSync()
@@ -423,6 +423,8 @@ internal class KWeatherExtras : MonoBehaviour
 
     void Update()
     {
+        if (!EnableCustomFlooded || objectToMoveFlooded == null) return;
+
         int weatherVariable1 = GetWeatherVariable(weatherVariablesValuesCustomFlooded);
         int weatherVariable2 = GetWeatherVariable2(weatherVariablesValuesCustomFlooded);
 
@@ -435,7 +437,7 @@ internal class KWeatherExtras : MonoBehaviour
         }
 
         // CustomFlooded
-        transform.position = Vector3.MoveTowards(transform.position, new Vector3(0f, weatherVariable1, 0f) + Vector3.up * customFloodLevelOffset, 0.5f * Time.deltaTime);
+        objectToMoveFlooded.transform.position = Vector3.MoveTowards(objectToMoveFlooded.transform.position, new Vector3(0f, weatherVariable1, 0f) + Vector3.up * customFloodLevelOffset, 0.5f * Time.deltaTime);
 
         // Proximity audio like original Flooded
         if (customFloodedAudio == null)
@@ -450,7 +452,7 @@ internal class KWeatherExtras : MonoBehaviour
             return;
         }
 
-        this.customFloodedAudio.transform.position = new Vector3(GameNetworkManager.Instance.localPlayerController.transform.position.x, this.transform.position.y + 3f, GameNetworkManager.Instance.localPlayerController.transform.position.z);
+        this.customFloodedAudio.transform.position = new Vector3(GameNetworkManager.Instance.localPlayerController.transform.position.x, objectToMoveFlooded.transform.position.y + 3f, GameNetworkManager.Instance.localPlayerController.transform.position.z);
         if (Physics.Linecast(GameNetworkManager.Instance.localPlayerController.gameplayCamera.transform.position, this.customFloodedAudio.transform.position, StartOfRound.Instance.collidersAndRoomMaskAndDefault, QueryTriggerInteraction.Ignore))
         {
             customFloodedAudio.volume = Mathf.Lerp(this.customFloodedAudio.volume, 0f, 0.5f * Time.deltaTime);

@@ -40,21 +40,37 @@ public class WeatherExtrasTests : HostTest
         stormy.SetActive(false);
         timeOfDay.globalTime = 1080f;
 
-        var water = Weather(w => { w.EnableCustomEclipse = true; w.EnableCustomFlooded = true; w.objectToMoveFlooded = new GameObject("Lake"); w.EnableCustomStormy = true; });
+        var lake = new GameObject("Lake");
+        var water = Weather(w => { w.EnableCustomEclipse = true; w.EnableCustomFlooded = true; w.objectToMoveFlooded = lake; w.EnableCustomStormy = true; });
 
         Assert.Equal((3, 3), (round.minEnemiesToSpawn, round.minOutsideEnemiesToSpawn));
-        Assert.Equal(10f, water.transform.position.y);
+        Assert.Equal(10f, lake.transform.position.y);
+        Assert.Equal(0f, water.transform.position.y);
         Assert.True(stormy.activeSelf);
         var audio = GameObject.Find("Lake_FloodAudio").GetComponent<AudioSource>();
         Assert.Same(audio, water.customFloodedAudio);
         Assert.True(audio.loop);
 
         Run(1f);
-        Assert.InRange(water.transform.position.y, 10.4f, 10.6f);
+        Assert.InRange(lake.transform.position.y, 10.4f, 10.6f);
+        Assert.InRange(audio.transform.position.y, 13.4f, 13.6f);
         Assert.True(audio.volume > 0f);
 
         water.gameObject.SetActive(false);
-        Assert.Equal(-50f, water.transform.position.y);
+        Assert.Equal(-50f, lake.transform.position.y);
+    }
+
+    [Fact]
+    public void WithoutFloodingNothingIsMoved()
+    {
+        var lake = new GameObject("Lake") { transform = { position = new Vector3(0f, 2f, 0f) } };
+        var water = Weather(w => { w.EnableCustomEclipse = true; w.objectToMoveFlooded = lake; });
+
+        Run(1f);
+        water.gameObject.SetActive(false);
+
+        Assert.Equal((0f, 2f), (water.transform.position.y, lake.transform.position.y));
+        Assert.DoesNotContain("customFloodedAudio is null", Output.ToString());
     }
 
     [Theory]
