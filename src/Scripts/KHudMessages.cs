@@ -5,7 +5,7 @@ using UnityEngine;
 namespace BrireVio.Scripts
 {
     #region KHudMessages
-    internal class KHudMessages : MonoBehaviour
+    internal class KHudMessages : NetworkBehaviour
     {
         private string StatusEffectMessageProperty
         {
