@@ -38,7 +38,7 @@ namespace BrireVio.Scripts
             // The comparison below reads eventCount right after this call, so it sees the new
             // value only once the RPC has been applied on this peer. With no listening
             // NetworkManager the RPC body returns early and the count stays at 0.
-            IncrementCountRPC(eventCount + 1);
+            IncrementCountRPC(1);
 
             // With numberOfCalls 3, the first two calls raise progress and the third raises the
             // reached event. Without a reset or the once-only lock, every later call raises it
@@ -50,7 +50,7 @@ namespace BrireVio.Scripts
                 if (ResetOnCountReached)
                 {
                     KLogger.Debug($"KEventCounter: Resetting event count to 0.");
-                    IncrementCountRPC(0);
+                    IncrementCountRPC(-eventCount);
                 }
                 if (onlyInvokeOnce)
                 {
@@ -72,7 +72,7 @@ namespace BrireVio.Scripts
                 return;
             }
 
-            eventCount = callsAmount;
+            eventCount += callsAmount;
             KLogger.Debug($"KEventCounter: Event count incremented to {eventCount}.");
         }
     }
