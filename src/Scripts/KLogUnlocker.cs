@@ -43,16 +43,17 @@ public class KLogUnlocker : MonoBehaviour
             if (level == null)
             {
                 KLogger.Error("KLogUnlocker: Level '" + levelName + "' not found or missing.");
-                return;
             }
-
-            foreach (ExtendedStoryLog log in level.ExtendedMod.ExtendedStoryLogs)
+            else
             {
-                if (log.sceneName.Equals(level.SelectableLevel.sceneName, System.StringComparison.Ordinal) && logID == log.storyLogID)
+                foreach (ExtendedStoryLog log in level.ExtendedMod.ExtendedStoryLogs)
                 {
-                    KLogger.Debug($"KLogUnlocker: Found story log with ID {logID} in level '{levelName}'.");
-                    logID = log.newStoryLogID;
-                    break;
+                    if (log.sceneName.Equals(level.SelectableLevel.sceneName, System.StringComparison.Ordinal) && logID == log.storyLogID)
+                    {
+                        KLogger.Debug($"KLogUnlocker: Found story log with ID {logID} in level '{levelName}'.");
+                        logID = log.newStoryLogID;
+                        break;
+                    }
                 }
             }
         }

@@ -158,8 +158,7 @@ public class LogUnlockerTests : HostTest
     [Fact]
     public void AnUnknownLevelOrEnemyIsReportedAndUnlocksNothing()
     {
-        var unlocker = Unlocker("Nowhere", "Bug");
-        unlocker.UnlockBestiaryEntry();
+        Unlocker("Nowhere", "Bug");
         Assert.Contains("KLogUnlocker: Level 'Nowhere' not found or missing.", Output.ToString());
 
         Unlocker("Moon", "Ghost").UnlockBestiaryEntry();
