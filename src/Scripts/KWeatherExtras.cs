@@ -222,14 +222,14 @@ internal class KWeatherExtras : MonoBehaviour
         switch (math)
         {
             case VariableMath.Add:
-                if (modifier < 0 && (float)(baseValue + (int)modifier) < 0)
+                if (modifier < 0 && baseValue + (int)modifier < 0)
                 {
                     KLogger.Warning($"KWeatherExtras: Applying modifier {math} {modifier} would result in a negative value. Clamping to 0.");
                     return 0;
                 }
                 return baseValue + (int)modifier;
             case VariableMath.Multiply:
-                if (modifier < 0 && (float)(baseValue * modifier) < 0)
+                if (modifier < 0 && baseValue * modifier < 0)
                 {
                     KLogger.Warning($"KWeatherExtras: Applying modifier {math} {modifier} would result in a negative value. Clamping to 0.");
                     return 0;
