@@ -115,8 +115,7 @@ namespace BrireVio.Scripts
         {
             // Random.Range for floats can return either bound. The result is rounded to whole
             // seconds, so a range of 60 to 120 might give 87.6 and return 88.
-            float randomCountdown = Mathf.RoundToInt(UnityEngine.Random.Range(randomCountdownMin, randomCountdownMax));
-            return randomCountdown;
+            return Mathf.RoundToInt(UnityEngine.Random.Range(randomCountdownMin, randomCountdownMax));
         }
 
         private void OnEnable()

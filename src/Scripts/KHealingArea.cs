@@ -58,8 +58,7 @@ namespace BrireVio.Scripts
                 return;
             }
 
-            GameNetworkManager gnm = GameNetworkManager.Instance;
-            PlayerControllerB localPlayer = gnm?.localPlayerController;
+            PlayerControllerB localPlayer = GameNetworkManager.Instance?.localPlayerController;
             if (localPlayer == null)
             {
                 healAccumulator = 0f;

@@ -110,17 +110,16 @@ internal class KWeatherExtras : MonoBehaviour
                 int weatherVariable1 = GetWeatherVariable(weatherVariablesValuesCustomEclipse);
                 KLogger.Info($"KWeatherExtras: Custom Eclipse enabled. weatherVariable1 gathered from {weatherVariablesValuesCustomEclipse} = {weatherVariable1}");
 
-                int baseValue = weatherVariable1;
-                int modifiedValue = baseValue;
+                int modifiedValue = weatherVariable1;
 
                 if ( useVariableModifier )
                 {
-                    modifiedValue = ApplyVariableModifier(baseValue, variableModifier, variableModifierValue);
-                    KLogger.Debug($"KWeatherExtras: Applying modifier {variableModifier} {variableModifierValue} to the base value {baseValue}. Total = {modifiedValue}");
+                    modifiedValue = ApplyVariableModifier(weatherVariable1, variableModifier, variableModifierValue);
+                    KLogger.Debug($"KWeatherExtras: Applying modifier {variableModifier} {variableModifierValue} to the base value {weatherVariable1}. Total = {modifiedValue}");
                 }
                 else 
                 {
-                    KLogger.Debug($"KWeatherExtras: No variable modifier used. value={baseValue}");
+                    KLogger.Debug($"KWeatherExtras: No variable modifier used. value={weatherVariable1}");
                 }
                 RoundManager.Instance.minOutsideEnemiesToSpawn = modifiedValue;
                 RoundManager.Instance.minEnemiesToSpawn = modifiedValue;
