@@ -241,14 +241,14 @@ internal class KWeatherExtras : MonoBehaviour
 
     public void InvokeStormyLightnings()
     {
-        GameObject gameObject = GameObject.Find(stormyObjectName);
-        if (gameObject == null)
+        GameObject stormyObject = GameObject.Find(stormyObjectName);
+        if (stormyObject == null)
         {
             KLogger.Warning("KWeatherExtras: No GameObject named '" + stormyObjectName + "' found.");
         }
-        else if (gameObject != null)
+        else
         {
-            gameObject.SetActive(true);
+            stormyObject.SetActive(true);
             KLogger.Debug("KWeatherExtras: Invoked Lightnings.");
         }
     }
