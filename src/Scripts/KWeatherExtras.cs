@@ -429,10 +429,7 @@ internal class KWeatherExtras : MonoBehaviour
 
         if (TimeOfDay.Instance == null)
         {
-            if ( EnableCustomFlooded )
-            {
-                return;
-            }
+            return;
         }
 
         // CustomFlooded
