@@ -25,10 +25,10 @@ namespace BrireVio.KenjisMoons
             }
             if (destroy)
             {
-                UnityEngine.Object.Destroy(base.gameObject);
+                Destroy(gameObject);
                 return;
             }
-            base.gameObject.SetActive(value: false);
+            gameObject.SetActive(false);
         }
 
         private bool IsAnyProgressionModLoaded()

@@ -110,7 +110,7 @@ namespace BrireVio.Scripts
 
             // Healing stops at 100. The accumulator is emptied so fractional progress is not saved
             // up while health is full.
-            if (!(localPlayer.health < 100))
+            if (localPlayer.health >= 100)
             {
                 healAccumulator = 0f;
                 return;

@@ -61,7 +61,7 @@ namespace BrireVio.Scripts
                     originalMaterialStored = true;
                     KLogger.Debug("KHelmetCondensation: Stored original helmet condensation material");
                 }
-                if(useCustomMaterial == true)
+                if(useCustomMaterial)
                 {
                     if (customHelmetCondensationMaterial != null && originalMaterialStored)
                     {
